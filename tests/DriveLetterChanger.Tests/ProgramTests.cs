@@ -34,9 +34,11 @@ namespace DriveLetterChanger.Tests
         [Fact]
         public void ListPrintsAndWritesEveryVolume()
         {
+            string currentDrives = Path.Combine(Path.GetDirectoryName(program.Location), "CurrentDrives.txt");
+            File.Delete(currentDrives);
+
             string output = Run("VolumeA\tC:\nVolumeB\tD:\nVolumeC\t\n");
 
-            string currentDrives = Path.Combine(Path.GetDirectoryName(program.Location), "CurrentDrives.txt");
             Assert.Equal(new[] { "VolumeA\tC:", "VolumeB\tD:", "VolumeC\t" }, File.ReadAllLines(currentDrives));
             Assert.Contains(File.ReadAllText(currentDrives), output);
         }
