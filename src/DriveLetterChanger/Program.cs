@@ -21,8 +21,7 @@ namespace DriveLetterChanger
                         StringBuilder sb = new StringBuilder();
                         foreach (ManagementObject managementObject in searcher.Get())
                         {
-                            string deviceId = managementObject["DeviceID"].ToString();
-                            sb.Append(deviceId + "\t" + managementObject["DriveLetter"] + Environment.NewLine);
+                            sb.Append(managementObject["DeviceID"].ToString() + "\t" + managementObject["DriveLetter"] + Environment.NewLine);
                         }
                         Console.WriteLine(sb.ToString());
 
